@@ -79,7 +79,7 @@ public class PortalManager : MonoBehaviour
 
     public bool EnableCheat = false;
 
-    List<PortalLocation> Portals;
+    public List<PortalLocation> Portals;
     Vector3 HalfScreen;
     int TotalVisiblePortals;
 
