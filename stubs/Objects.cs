@@ -213,7 +213,8 @@ namespace UnityEngine
         internal readonly List<Transform> children = new List<Transform>();
 
         public Vector3 localPosition { get { return m_localPosition; } set { m_localPosition = value; } }
-        public Quaternion localRotation { get { return m_localRotation; } set { m_localRotation = value; } }
+        // Set rotations are normalized, as Unity's Transform does.
+        public Quaternion localRotation { get { return m_localRotation; } set { m_localRotation = Quaternion.Normalized(value); } }
         public Vector3 localScale { get { return m_localScale; } set { m_localScale = value; } }
 
         public Transform parent { get { return m_parent; } set { SetParent(value, true); } }
@@ -238,7 +239,7 @@ namespace UnityEngine
         public Quaternion rotation
         {
             get { return m_parent == null ? m_localRotation : m_parent.rotation * m_localRotation; }
-            set { m_localRotation = m_parent == null ? value : Quaternion.Inverse(m_parent.rotation) * value; }
+            set { m_localRotation = Quaternion.Normalized(m_parent == null ? value : Quaternion.Inverse(m_parent.rotation) * value); }
         }
 
         public Vector3 lossyScale
