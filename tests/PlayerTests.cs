@@ -11,11 +11,12 @@ public class PlayerTests
         GameScene g = Rig.Play();
         Assert.Contains(GUI.Drawn, d => d.Kind == "Texture" && d.Text == "Crosshair");
 
-        Rig.Run(1, "Mouse X=-45");
-        Rig.Run(40, "Vertical=1");
+        Rig.Run(40, "Horizontal=-1");
 
         Assert.True(Rig.Near(g.Player.transform.position, new Vector3(0, 1.52f, 1.525f)));
         Assert.Equal("Step1", Heard(g).name);
+        Rig.Run(1, "Mouse X=-45");
+        Rig.Run(1);
         Assert.Contains("Pick", Rig.Texts);
     }
 
@@ -94,6 +95,7 @@ public class PlayerTests
     public void InACinematicTheBodyEasesToCinePosOverASecondWithLookOff()
     {
         GameScene g = Rig.Play();
+        Rig.Run(1, "Mouse Y=10");
         Transform cine = new GameObject("Cine").transform;
         cine.position = new Vector3(-2, 1.52f, -2);
         cine.rotation = Quaternion.Euler(0, 180, 0);

@@ -141,15 +141,21 @@ public class SpawnTests
         p.position = Vector3.up * 1.52f;
         Rig.Run(1);
         g.Player.ForceRotate(Quaternion.Euler(-90, 0, 0));
-        Rig.Run(50);
+        Rig.Run(75);
         Assert.True(shown.enabled);
         Assert.Contains("Wandering around is fine", Rig.Texts);
-        Rig.Run(100);
+        Rig.Run(50);
         Assert.Contains("But if you are lost, press 'R'", Rig.Texts);
+        Rig.Run(100);
+        Assert.Contains("Wandering around is fine", Rig.Texts);
 
         p.position = new Vector3(0, 1.52f, -3);
         Rig.Run(1);
-        Assert.DoesNotContain("But if you are lost, press 'R'", Rig.Texts);
+        Assert.DoesNotContain("Wandering around is fine", Rig.Texts);
+        box.KillIfNotPlayerUp = false;
+        Rig.Run(60);
+        Assert.False(shown.enabled);
+        Assert.DoesNotContain("Wandering around is fine", Rig.Texts);
     }
 
     [Fact]
