@@ -30,14 +30,14 @@ public class ViewTests
         return v;
     }
 
-    // PortalB moved behind the start, facing PortalA: an endless corridor.
-    static Views Corridor(GameScene g, bool busy)
+    // PortalB moved behind the start, facing PortalA: an endless corridor, with a copy of PortalA.
+    static Views Corridor(GameScene g, Vector3 copy)
     {
         g.PortalB.transform.position = new Vector3(-6, 0, 0);
         g.PortalB.transform.rotation = Quaternion.Euler(0, 180, 0);
         g.PortalA.UsePerPortalDistance = true;
         g.PortalA.PerPortalDistance = 1000;
-        if (busy) Object.Instantiate(g.PortalA.gameObject).transform.position = new Vector3(6, 0, 1.5f);
+        Object.Instantiate(g.PortalA.gameObject).transform.position = copy;
         Rig.Run(30);
         return Watch(g);
     }
@@ -63,7 +63,7 @@ public class ViewTests
     [Fact]
     public void NestedViewsGoOneStencilDeeperInsideTheirParentsRectAndABusyViewHalvesTheDepth()
     {
-        Views v = Corridor(Rig.Load(), true);
+        Views v = Corridor(Rig.Load(), new Vector3(6, 0, 1.5f));
         Rig.Run(1);
 
         var s = v.Seen;
@@ -79,10 +79,10 @@ public class ViewTests
     }
 
     [Fact]
-    public void RecursionStopsAtTheQualityCapOrTheViewDistance()
+    public void RecursionSkipsPortalsBehindTheExitAndStopsAtTheQualityCapOrTheViewDistance()
     {
         GameScene g = Rig.Load();
-        Views v = Corridor(g, false);
+        Views v = Corridor(g, new Vector3(-9, 0, 0));
         Rig.Run(1);
         Assert.Equal(Enumerable.Range(1, 10).Reverse(), v.Seen.Select(x => x.Stencil));
 
