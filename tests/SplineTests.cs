@@ -20,6 +20,7 @@ public class SplineTests
         laser.transform.position = new Vector3(0, 2, 0);
         laser.MeshSegment = segment.transform;
         laser.ClearAllMeshes = false;
+        laser.MeshWidth = new Vector2(4, 2);
         laser.Spline = Spline(laser.gameObject, 0, 0, 1, 0, 1, 1, 2, 1, 3, 1, 4, 1, 5, 1);
         return laser;
     }
@@ -139,7 +140,7 @@ public class SplineTests
         Material[] mats = Enumerable.Range(0, 2).Select(i => laser.transform.GetChild(i).GetComponent<MeshRenderer>().sharedMaterial).ToArray();
         Assert.Equal(new[] { 0, 1, 2, 3, 3, 4, 5, 6 }.Select(i => laser.Spline.points[i] + new Vector3(0, 2, 0)),
             mats.SelectMany(m => new[] { "_p0", "_p1", "_p2", "_p3" }.Select(n => Xyz(m, n))));
-        Assert.Equal(new Vector4(30, 30, 0, 1), mats[1].GetVector("_MeshWidth"));
+        Assert.Equal(new Vector4(4, 2, 0, 1), mats[1].GetVector("_MeshWidth"));
         Near(Xyz(mats[0], "_MeshUp"), Vector3.forward);
         Assert.Equal(Vector3.up, Xyz(mats[1], "_MeshUp"));
 
@@ -147,14 +148,15 @@ public class SplineTests
         foreach (Material m in mats) m.SetInt("_StencilVal", 9);
         SplineMesh played = Object.Instantiate(laser);
         Rig.Run(1);
+        void Glows(Color c) => Assert.All(mats, m => Assert.Equal(c, m.GetColor("_EmissionColor")));
         Assert.All(mats, m => Assert.Equal(0, m.GetInt("_StencilVal")));
-        Assert.All(mats, m => Assert.Equal(Color.black, m.GetColor("_EmissionColor")));
+        Glows(Color.black);
 
         played.SetActivation(true);
-        Assert.All(mats, m => Assert.Equal(Color.white, m.GetColor("_EmissionColor")));
+        Glows(Color.white);
         played.InvertActivation = true;
         played.SetActivation(true, true);
-        Assert.All(mats, m => Assert.Equal(Color.black, m.GetColor("_EmissionColor")));
+        Glows(Color.black);
     }
 
     [Fact]

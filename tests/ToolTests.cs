@@ -61,7 +61,7 @@ public class ToolTests
                 Assert.Same(p, p.TargetPortal.TargetPortal);
                 int h = Array.FindIndex(groups, x => x.Contains(p.TargetPortal));
                 int k = Array.IndexOf(groups[h], p.TargetPortal);
-                if (h == g) Assert.NotEqual(0, (k - j) % 3);
+                if (h == g) Assert.True((k - j) % 3 != 0, "opposite sides linked");
                 else Assert.Equal(1, Math.Abs(h - g));
                 if (h == g + 1) forward++;
                 layout += $"{h}{k} ";
