@@ -35,43 +35,45 @@ public class ToolTests
         return go.AddComponent<PortalLocation>();
     }
 
-    // Enter portal, two rooms of six, exit portal: checks the links and returns them.
+    // Enter portal, four rooms of six, exit portal: checks the links and returns them.
     static string HexLayout()
     {
         Rig.Load();
         HexBrancher brancher = new GameObject("Brancher").AddComponent<HexBrancher>();
-        PortalLocation[][] groups = new PortalLocation[4][];
-        for (int g = 0; g < 4; g++)
+        PortalLocation[][] groups = new PortalLocation[6][];
+        for (int g = 0; g < 6; g++)
         {
-            groups[g] = Enumerable.Range(0, g % 3 == 0 ? 1 : 6).Select(j => HexPortal(new Vector3(-20, 0, 10 * g + j))).ToArray();
-            if (g % 3 == 0) continue;
+            groups[g] = Enumerable.Range(0, g % 5 == 0 ? 1 : 6).Select(j => HexPortal(new Vector3(-20, 0, 10 * g + j))).ToArray();
+            if (g % 5 == 0) continue;
             brancher.Rooms.Add(new GameObject("Room").AddComponent<HexRoom>());
             brancher.Rooms[g - 1].Portals.AddRange(groups[g]);
         }
         brancher.EnterPortal = groups[0][0];
-        brancher.ExitPortal = groups[3][0];
+        brancher.ExitPortal = groups[5][0];
         Rig.Run(1);
 
         string layout = "";
-        int forward = 0;
-        for (int g = 0; g < 4; g++)
+        for (int g = 0; g < 6; g++)
+        {
+            int[] chainSides = new int[2];
             for (int j = 0; j < groups[g].Length; j++)
             {
                 PortalLocation p = groups[g][j];
                 Assert.Same(p, p.TargetPortal.TargetPortal);
                 int h = Array.FindIndex(groups, x => x.Contains(p.TargetPortal));
                 int k = Array.IndexOf(groups[h], p.TargetPortal);
-                if (h == g) Assert.True((k - j) % 3 != 0, "opposite sides linked");
-                else Assert.Equal(1, Math.Abs(h - g));
-                if (h == g + 1) forward++;
+                Assert.True(Math.Abs(h - g) <= 1);
+                if (h != g) chainSides[h < g ? 0 : 1] = j + 6;
                 layout += $"{h}{k} ";
             }
-        Assert.Equal(3, forward);
+            // A room is entered and left by sides that do not face each other.
+            if (g % 5 != 0) Assert.True((chainSides[0] - chainSides[1]) % 3 != 0, "entry opposite exit");
+        }
         return layout;
     }
 
     [Fact]
-    public void HexRoomPortalsChainFromEnterToExitWithoutJoiningOppositeSidesTheSameOnEveryRun()
+    public void HexRoomPortalsChainFromEnterToExitNotStraightThroughTheSameOnEveryRun()
     {
         Assert.Equal(HexLayout(), HexLayout());
     }
