@@ -14,17 +14,17 @@ namespace UnityEngine
 {
     public static class FrameDriver
     {
-        static readonly Dictionary<(Type, string), MethodInfo> Methods = new Dictionary<(Type, string), MethodInfo>();
+        static readonly Dictionary<(Type, string, int), MethodInfo> Methods = new Dictionary<(Type, string, int), MethodInfo>();
         static readonly RenderTexture Source = new RenderTexture(), Destination = new RenderTexture();
         static float FixedTime;
 
         static MethodInfo Find(Type type, string name, int argCount)
         {
-            if (Methods.TryGetValue((type, name), out MethodInfo found)) return found;
+            if (Methods.TryGetValue((type, name, argCount), out MethodInfo found)) return found;
             for (Type t = type; found == null && t != typeof(MonoBehaviour) && t != null; t = t.BaseType)
                 foreach (MethodInfo m in t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                     if (m.Name == name && m.GetParameters().Length == argCount) { found = m; break; }
-            return Methods[(type, name)] = found;
+            return Methods[(type, name, argCount)] = found;
         }
 
         // A script on an active object, allowed in the current mode; Awake ignores enabled.
