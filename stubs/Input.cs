@@ -32,7 +32,6 @@ namespace UnityEngine
         public static float GetAxis(string axisName) { return Axes.TryGetValue(axisName, out float v) ? v : 0; }
         public static bool GetButton(string buttonName) { return Held.Contains(buttonName); }
         public static bool GetButtonDown(string buttonName) { return Held.Contains(buttonName) && !HeldLastFrame.Contains(buttonName); }
-        public static bool GetKey(KeyCode key) { return GetButton("KeyCode." + key); }
         public static bool GetKeyDown(KeyCode key) { return GetButtonDown("KeyCode." + key); }
 
         internal static void EndFrame() { HeldLastFrame = new HashSet<string>(Held); }
