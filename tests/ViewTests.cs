@@ -109,26 +109,30 @@ public class ViewTests
         return n;
     }
 
-    static EuclidPostProcess Filter(Material ext)
+    // The game with the saved Filter option and, on a second camera, a post process with one
+    // external material; both reroll whenever their timer allows.
+    static EuclidPostProcess Filter(int mode, bool draw)
     {
+        GameScene g = Rig.Load();
+        PlayerPrefs.SetInt("Option_Filter", mode);
+        g.Manager.VisTime2 = 0;
         GameObject go = new GameObject("FilterCam");
         go.AddComponent<Camera>();
         EuclidPostProcess e = go.AddComponent<EuclidPostProcess>();
         e.FinalPost = new Material((Shader)null);
-        e.ExternalMats = new List<Material> { ext };
+        e.ExternalMats = new List<Material> { new Material((Shader)null) };
         e.VisTime2 = 0;
+        e.DrawPostProcess = draw;
+        Rig.Run(30);
         return e;
     }
 
     [Fact]
     public void TheFilterRerollsItsOffsetsOnTheirTimerWithTheChosenMask()
     {
-        GameScene g = Rig.Load();
-        PlayerPrefs.SetInt("Option_Filter", 2);
-        g.Manager.VisTime2 = 0;
-        Material ext = new Material((Shader)null);
-        EuclidPostProcess e = Filter(ext);
-        Rig.Run(30);
+        EuclidPostProcess e = Filter(2, true);
+        GameScene g = Scenes.Game;
+        Material ext = e.ExternalMats[0];
 
         Material m = g.Manager.FinalPost;
         Assert.Equal("Blank", m.GetTexture("_MaskTex").name);
@@ -141,13 +145,9 @@ public class ViewTests
     [Fact]
     public void OddFiltersKeepTheirOffsetsStrokesUseTheStrokeMaskAndAFilterOffWritesNothing()
     {
-        GameScene g = Rig.Load();
-        PlayerPrefs.SetInt("Option_Filter", 1);
-        g.Manager.VisTime2 = 0;
-        Material ext = new Material((Shader)null);
-        EuclidPostProcess e = Filter(ext);
-        e.DrawPostProcess = false;
-        Rig.Run(30);
+        EuclidPostProcess e = Filter(1, false);
+        GameScene g = Scenes.Game;
+        Material ext = e.ExternalMats[0];
 
         Material m = g.Manager.FinalPost;
         Assert.Equal(0, Rerolls(m, 20));
