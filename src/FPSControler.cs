@@ -815,9 +815,11 @@ public class FPSControler : MonoBehaviour {
 			}
 			else
 			{
-				// Picks the first InteractBox within 3 units of the camera; a box's Owner is
-				// picked in place of the box if set.
+				// Picks the nearest InteractBox within 3 units of the camera, unless a solid collider
+				// stands in front of it; a box's Owner is picked in place of the box if set.
 				RaycastHit[] RayInters = Physics.RaycastAll(Cam.transform.position, Cam.transform.forward, 3.0f);
+				// RaycastAll gives its hits in no set order.
+				System.Array.Sort(RayInters, (A, B) => A.distance.CompareTo(B.distance));
 				
 				foreach(RaycastHit RayInter in RayInters)
 				{
@@ -841,6 +843,10 @@ public class FPSControler : MonoBehaviour {
 
 							
 						}
+						break;
+					}
+					if(!RayInter.collider.isTrigger)
+					{
 						break;
 					}
 				}

@@ -72,8 +72,9 @@ public class HexBrancher : MonoBehaviour {
 					
 					Locations.RemoveAt(NextSide1Id);
 					int NextSide2Id = UnityEngine.Random.Range(0, Locations.Count);
-					// We don't want a cycle or same side
-					if(OpposedSides[Locations[NextSide2Id]] == NextSide1)
+					// We don't want a cycle or same side, nor to leave two opposite sides for the last pair
+					if(OpposedSides[Locations[NextSide2Id]] == NextSide1
+						|| (Locations.Count == 3 && OpposedSides[Locations[(NextSide2Id + 1)%3]] == Locations[(NextSide2Id + 2)%3]))
 					{
 						NextSide2Id = (NextSide2Id + 1)%Locations.Count;
 					}

@@ -38,9 +38,9 @@ public class PhysicChain : MonoBehaviour {
             // rather than at either bone origin.
             Vector3 mid = (CurrentBox.position + NewBone.position) * 0.5f;
 
-            // When LastLinkKinematic is set, the final link gets no joint and is pinned kinematic
-            // instead, holding the chain's end in place.
-            if (Chain.Count < ChainMaxLinks - 1 || !LastLinkKinematic)
+            // When LastLinkKinematic is set, the final link (the last bone, or the ChainMaxLinks-th)
+            // gets no joint and is pinned kinematic instead, holding the chain's end in place.
+            if ((Chain.Count < ChainMaxLinks - 1 && NewBone.childCount > 0) || !LastLinkKinematic)
             {
                 ConfigurableJoint NewJoint = NewBone.gameObject.AddComponent<ConfigurableJoint>();
                 NewJoint.autoConfigureConnectedAnchor = false;

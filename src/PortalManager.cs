@@ -1499,7 +1499,11 @@ public class PortalManager : MonoBehaviour
                 GUI.Box(TextRect, string.Empty);
                 GUI.Label(TextRect, SpawnMessage);
             }
-            SpawnMessageTimer += Time.deltaTime;
+            // OnGUI runs for several events a frame; the timer advances on the one repaint.
+            if (Event.current.type == EventType.Repaint)
+            {
+                SpawnMessageTimer += Time.deltaTime;
+            }
         }
 
         if (EuclidMessage && EuclidMessageTimer >= 0)

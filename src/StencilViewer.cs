@@ -42,6 +42,7 @@ public class StencilViewer : MonoBehaviour
 			GL.End();
 		}
 		GL.PopMatrix();
+		DestroyImmediate(m);
 	}
 
 }

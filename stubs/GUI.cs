@@ -1,7 +1,7 @@
 // Stand-in for Unity's immediate-mode GUI (UnityEngine): skins with named styles, and GUI.Label,
 // GUI.Box and GUI.DrawTexture recording what the current frame drew (kind, rect and text) in
 // GUI.Drawn so that a host or a test can read the screen. Left out: layout, input handling, text
-// measuring, rich text and pixels.
+// measuring, rich text, events other than the one repaint a frame, and pixels.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -9,6 +9,15 @@ namespace UnityEngine
     public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
 
     public class Font : Object { }
+
+    public enum EventType { Repaint }
+
+    // The event OnGUI is running for: the frame driver's one OnGUI pass a frame is the repaint.
+    public class Event
+    {
+        public static Event current = new Event();
+        public EventType type = EventType.Repaint;
+    }
 
     public class GUIStyleState
     {

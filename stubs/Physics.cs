@@ -124,7 +124,7 @@ namespace UnityEngine
             return true;
         }
 
-        // Sweeps a box of the given half size from center along direction; hits nearest first.
+        // Sweeps a box of the given half size from center along direction; hits in collider order.
         static List<RaycastHit> Sweep(Vector3 center, Vector3 half, Vector3 direction, float maxDistance,
             int layerMask, QueryTriggerInteraction query, Collider skip = null)
         {
@@ -139,12 +139,13 @@ namespace UnityEngine
                 hits.Add(new RaycastHit { distance = distance, normal = normal, collider = c,
                     point = Vector3.Min(Vector3.Max(point, b.min), b.max) });
             }
-            hits.Sort((a, b) => a.distance.CompareTo(b.distance));
             return hits;
         }
 
+        // The nearest hit: Sweep keeps collider order, as Unity's RaycastAll gives no set order.
         static bool First(List<RaycastHit> hits, out RaycastHit hitInfo)
         {
+            hits.Sort((a, b) => a.distance.CompareTo(b.distance));
             hitInfo = hits.Count > 0 ? hits[0] : new RaycastHit();
             return hits.Count > 0;
         }

@@ -32,6 +32,22 @@ public class CubeTests
     }
 
     [Fact]
+    public void TheNearestBoxInViewIsPickedAndNoneBehindAWall()
+    {
+        foreach (bool wall in new[] { false, true })
+        {
+            GameScene g = Rig.Play();
+            Rig.Run(1, "Mouse X=-45");
+            GameObject between = GameObject.CreatePrimitive(PrimitiveType.Cube);
+            between.transform.position = Vector3.Lerp(g.Manager.transform.position, g.Cube.transform.position, 0.5f);
+            between.transform.localScale = Vector3.one * 0.2f;
+            if (!wall) between.AddComponent<InteractBox>();
+            Rig.Press("Fire1");
+            Assert.Equal(wall ? null : between.transform, g.Player.CubeInHand);
+        }
+    }
+
+    [Fact]
     public void ADropIntoSolidGeometryIsRefused()
     {
         GameScene g = PickCube();

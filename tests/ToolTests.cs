@@ -64,6 +64,7 @@ public class ToolTests
                 int k = Array.IndexOf(groups[h], p.TargetPortal);
                 Assert.True(Math.Abs(h - g) <= 1);
                 if (h != g) chainSides[h < g ? 0 : 1] = j + 6;
+                else Assert.True(Math.Abs(j - k) != 3, "link between opposite sides");
                 layout += $"{h}{k} ";
             }
             // A room is entered and left by sides that do not face each other.
@@ -117,11 +118,16 @@ public class ToolTests
         PhysicChain chain = bones[0].gameObject.AddComponent<PhysicChain>();
         chain.ChainMaxLinks = 2;
         chain.LastLinkKinematic = true;
+        Transform[] shortBones = Bones(3);
+        shortBones[0].gameObject.AddComponent<PhysicChain>().LastLinkKinematic = true;
         Rig.Run(1);
 
         Assert.True(bones[2].GetComponent<Rigidbody>().isKinematic);
         Assert.Null(bones[2].GetComponent<ConfigurableJoint>());
         Assert.Null(bones[3].GetComponent<Rigidbody>());
+        // A chain that ends before its cap pins its last bone.
+        Assert.True(shortBones[2].GetComponent<Rigidbody>().isKinematic);
+        Assert.Null(shortBones[2].GetComponent<ConfigurableJoint>());
     }
 
     [Fact]
