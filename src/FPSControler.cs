@@ -854,6 +854,11 @@ public class FPSControler : MonoBehaviour {
 			LastFire1 = Fire1;
 			
 		}
+		else
+		{
+			// Kept current in the menu, so the click that resumes picks nothing.
+			LastFire1 = CrossPlatformInputManager.GetButton("Fire1");
+		}
 
 	}
 

@@ -209,6 +209,17 @@ public class MenuTests
     }
 
     [Fact]
+    public void AClickStillHeldAfterResumePicksNoCube()
+    {
+        GameScene g = Rig.Play();
+        Rig.Run(1, "Mouse X=-45");
+        Rig.Press("Cancel");
+        Rig.Run(3, "Fire1");
+        Assert.DoesNotContain("Menu", Rig.Texts);
+        Assert.Null(g.Player.CubeInHand);
+    }
+
+    [Fact]
     public void WhileThePauseMenuShowsLookAndJumpAreOffAndCancelAtItsTopClosesIt()
     {
         GameScene g = Pause();
