@@ -18,7 +18,7 @@ public class ScreenDiapo : MonoBehaviour
 
         foreach (Texture tex in Screens)
         {
-            Transform trans = (Transform)Instantiate(Prefab);
+            Transform trans = Instantiate(Prefab);
             trans.SetParent(transform);
 
             MeshRenderer rend = trans.GetComponent<MeshRenderer>();

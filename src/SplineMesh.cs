@@ -84,7 +84,7 @@ public class SplineMesh : MonoBehaviour {
             ClearMeshes();
             for (int i = 0; i < count; ++i)
             {
-                Transform m = Instantiate(MeshSegment, transform.position, transform.rotation, transform) as Transform;
+                Transform m = Instantiate(MeshSegment, transform.position, transform.rotation, transform);
                 MeshRenderer mr = m.GetComponent<MeshRenderer>();
                 // Each segment gets its own material, because the control points below are set per
                 // material.
