@@ -632,10 +632,7 @@ public class FPSControler : MonoBehaviour {
 					if( Physics.CapsuleCast( FinalPos + P1, FinalPos + P2, CapsuleRadius, Normal, out Hit , REST+Skin, LayerMask, QueryTriggerInteraction.Ignore))
 					{
 
-						Vector3 LastPoint2 = FinalPos + Normal*Mathf.Max(0,Hit.distance-Skin);
-						
-					
-						LastPoint = LastPoint2;
+						LastPoint = FinalPos + Normal*Mathf.Max(0,Hit.distance-Skin);
 
 						if(DebugSphere!= null)
 						{
@@ -778,12 +775,10 @@ public class FPSControler : MonoBehaviour {
 
 			if(CineFactor > 0.001f)
 			{
-				float Meef = Mathf.Clamp01(CineFactor*1);
-
 				this.transform.position = Vector3.Lerp(this.transform.position, CinePos.position, CineFactor);
 
-				CharacterTargetRot = Quaternion.Slerp(this.transform.rotation, CinePos.rotation, Meef);
-				CameraTargetRot = Quaternion.Slerp(CameraTargetRot, Quaternion.identity, Meef);
+				CharacterTargetRot = Quaternion.Slerp(this.transform.rotation, CinePos.rotation, CineFactor);
+				CameraTargetRot = Quaternion.Slerp(CameraTargetRot, Quaternion.identity, CineFactor);
 
 			}
 		}
