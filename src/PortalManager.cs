@@ -113,8 +113,8 @@ public class PortalManager : MonoBehaviour
 
     public void ResetPortalRecursion()
     {
-        int Qlel = QualitySettings.GetQualityLevel();
-        MaxPortalRecursion = QualityRecursions[Qlel];
+        int QualityLevel = QualitySettings.GetQualityLevel();
+        MaxPortalRecursion = QualityRecursions[QualityLevel];
         CurrentMaxPortalRecursion = MaxPortalRecursion;
     }
     /// <summary>
@@ -178,8 +178,7 @@ public class PortalManager : MonoBehaviour
         ThisCam = gameObject.GetComponent<Camera>();
         OtherPortalCam = OtherCam.GetComponent<PortalCam>();
         OtherPortalCam.Init();
-        Camera Cam= gameObject.GetComponent<Camera>();
-        Cam.depthTextureMode = DepthTextureMode.Depth;
+        ThisCam.depthTextureMode = DepthTextureMode.Depth;
 
         LastOffsets1 = new Color(UnityEngine.Random.value, UnityEngine.Random.value, UnityEngine.Random.value, UnityEngine.Random.value);
         LastOffsets2 = new Color(UnityEngine.Random.value, UnityEngine.Random.value, UnityEngine.Random.value, UnityEngine.Random.value);
@@ -1224,11 +1223,11 @@ public class PortalManager : MonoBehaviour
         bool WantStroke = PostProcessMode < 2;
         // Stroke modes use a fixed mask size. Other modes scale it with screen height, for example
         // 1080 / 64 = 16.875.
-        float Damping = WantStroke ? 3.5f : (Screen.height / 64.0f);
+        float MaskSize = WantStroke ? 3.5f : (Screen.height / 64.0f);
 
         if(IsEaster)
         {
-            Damping = WantStroke ? 5.0f : (Screen.height / 64.0f);
+            MaskSize = WantStroke ? 5.0f : (Screen.height / 64.0f);
         }
 
 
@@ -1265,7 +1264,7 @@ public class PortalManager : MonoBehaviour
         FinalPost.SetColor("_Off1", LastOffsets1);
         FinalPost.SetColor("_Off2", LastOffsets2);
 
-        FinalPost.SetFloat("_maskSize", Damping);
+        FinalPost.SetFloat("_maskSize", MaskSize);
 
         Graphics.Blit(source, destination, FinalPost);
 
