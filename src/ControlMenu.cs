@@ -5,7 +5,7 @@ using System.Collections.Generic;
 /// </summary>
 public class ControlMenu : OptionMenu
 {
-    public static ControlMenu ConstructControlMenu(float InXPercent = 0.5f)
+    public static ControlMenu ConstructControlMenu(float InYPercent = 0.5f)
     {
         ControlMenu ControlSubMenu = new ControlMenu();
         ControlSubMenu.AddControl("Move", "W A S D / Left stick");
@@ -18,7 +18,7 @@ public class ControlMenu : OptionMenu
         {
             ControlSubMenu.GoBack();
         }));
-        ControlSubMenu.XPercent = InXPercent;
+        ControlSubMenu.YPercent = InYPercent;
         return ControlSubMenu;
     }
 

@@ -12,7 +12,7 @@ public class IntroMenu : MonoBehaviour {
 	public Font TextFont;
 	public GUISkin MySkin;
 
-	private OptionMenu PauseMenu;
+	private OptionMenu MainMenu;
 	
 	private bool CursorIsLocked = true;
 
@@ -28,27 +28,27 @@ public class IntroMenu : MonoBehaviour {
 		ControlsChoice.Height = 800.0f;
 
 
-		PauseMenu = new OptionMenu();
+		MainMenu = new OptionMenu();
 		// Continue only appears when a spawn point was saved; a fresh install or a cleared save
 		// shows New Game first.
 		if ( PlayerPrefs.HasKey("SpawnLocation") ) {
-			PauseMenu.AddItem ( OptionMenu.Item.ItemAction ( "Continue", delegate ( OptionMenu.Item Cur ) {
+			MainMenu.AddItem ( OptionMenu.Item.ItemAction ( "Continue", delegate ( OptionMenu.Item Cur ) {
 				LaunchGame(false);
 			}) );
 		}
 
-		PauseMenu.AddItem ( OptionMenu.Item.ItemAction ( "New Game", delegate ( OptionMenu.Item Cur ) {
+		MainMenu.AddItem ( OptionMenu.Item.ItemAction ( "New Game", delegate ( OptionMenu.Item Cur ) {
 			LaunchGame(true);
 		}) );
-		PauseMenu.AddItem ( new OptionMenu.Item( "Options", OptionsChoice )  );
-		PauseMenu.AddItem ( new OptionMenu.Item( "Controls", ControlsChoice )  );
-		PauseMenu.AddItem ( OptionMenu.Item.ItemAction ( "Quit to desktop", delegate ( OptionMenu.Item Cur ) {
+		MainMenu.AddItem ( new OptionMenu.Item( "Options", OptionsChoice )  );
+		MainMenu.AddItem ( new OptionMenu.Item( "Controls", ControlsChoice )  );
+		MainMenu.AddItem ( OptionMenu.Item.ItemAction ( "Quit to desktop", delegate ( OptionMenu.Item Cur ) {
 			Application.Quit();
 		}) );
 
 
 		// Places the menu's top at 75% of the screen height.
-		PauseMenu.XPercent = 0.75f;
+		MainMenu.YPercent = 0.75f;
 	}
 
 	void LockUpdate() {
@@ -56,7 +56,7 @@ public class IntroMenu : MonoBehaviour {
 		if ( CrossPlatformInputManager.GetButtonDown("Cancel") ) {
 			// Cancel quits only from the top level; inside Options or Controls it is left to the
 			// submenu to go back.
-			if ( PauseMenu.CanQuit() == true ) {
+			if ( MainMenu.CanQuit() == true ) {
 				Application.Quit();
 				CursorIsLocked = false;
 			}
@@ -125,7 +125,7 @@ public class IntroMenu : MonoBehaviour {
 	// Update is called once per frame
 	void Update () {
 		LockUpdate();
-		PauseMenu.Update();
+		MainMenu.Update();
 	}
 
 	void OnGUI() {
@@ -136,7 +136,7 @@ public class IntroMenu : MonoBehaviour {
 		EditorTextStyle.fontSize = 30;
 		EditorTextStyle.alignment = TextAnchor.MiddleCenter;
 
-		PauseMenu.OnGUI();
+		MainMenu.OnGUI();
 
 		Rect TextRect = new Rect(50.0f, Screen.height - 50, 100.0f, 50.0f);
 		GUI.Label( TextRect , "v1.2" );

@@ -142,7 +142,7 @@ public class OptionMenu
         }
     }
 
-    public float XPercent = 0.5f;
+    public float YPercent = 0.5f;
 
     public float Height = 240;
 
@@ -208,7 +208,7 @@ public class OptionMenu
         }
     }
 
-    public static OptionMenu ConstructOptionMenu(float InXPercent = 0.5f)
+    public static OptionMenu ConstructOptionMenu(float InYPercent = 0.5f)
     {
         OptionMenu OptionSubMenu = new OptionMenu();
         OptionSubMenu.AddItem(new Item("Enable Music", true, delegate(Item Cur)
@@ -308,7 +308,7 @@ public class OptionMenu
         OptionSubMenu.Groups.Add(2);
         OptionSubMenu.Groups.Add(5);
         OptionSubMenu.Groups.Add(1);
-        OptionSubMenu.XPercent = InXPercent;
+        OptionSubMenu.YPercent = InYPercent;
         return OptionSubMenu;
     }
 
@@ -447,8 +447,8 @@ public class OptionMenu
         float CenterPos = Screen.width*0.5f - 100.0f;
         float LowerPos = Screen.width*0.5f - 100.0f - 70.0f;
         float UpperPos = Screen.width*0.5f - 100.0f + 70.0f;
-        // XPercent sets the top as a fraction of screen height, despite the name.
-        float PosY = Screen.height*XPercent - 50.0f;
+        // YPercent sets the top as a fraction of screen height.
+        float PosY = Screen.height*YPercent - 50.0f;
         GUI.Box(new Rect(Screen.width*0.5f - 200.0f, PosY - 10.0f, 400.0f, Height), string.Empty);
         int CurrentGroup = 0;
         int CurrentGroupItems = 0;
