@@ -43,8 +43,7 @@ public class MeshSwitcher : MonoBehaviour {
 
 	public void EuclidMessage( string Message )
 	{
-		// The two message methods differ only in the fourth-argument-adjacent value passed, 1
-		// versus 5.
+		// The two message methods differ only in the delay after display, 1 versus 5 seconds.
 		PortalManager.Instance.DrawEuclidMessage( Message, 0.0f, 1.0f, false );
 	}
 
