@@ -137,13 +137,9 @@ public class ProgressTests
         GameScene g = Rig.Load();
         ClosingDoor inverted = Door(new Vector3(-8, 1.5f, 4), true);
         g.Plate.Targets.Add(inverted);
-        GameObject segment = new GameObject("Segment");
-        segment.AddComponent<MeshRenderer>().sharedMaterial = new Material(new Shader());
-        SplineMesh link = new GameObject("Link").AddComponent<SplineMesh>();
+        SplineMesh link = Rig.Laser("Link");
         link.Spline = link.gameObject.AddComponent<BezierSpline>();
         link.Spline.points = new[] { Vector3.zero, Vector3.right, Vector3.right * 2, Vector3.right * 3 };
-        link.MeshSegment = segment.transform;
-        link.ClearAllMeshes = false;
         g.Plate.Links.Add(link);
         Application.isPlaying = false;
         Application.isEditor = true;

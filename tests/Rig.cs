@@ -54,6 +54,17 @@ static class Rig
 
     public static string[] Texts { get { return GUI.Drawn.Select(d => d.Text).ToArray(); } }
 
+    // A laser beam that builds its segments from a blank prefab; its spline is the caller's.
+    public static SplineMesh Laser(string name)
+    {
+        GameObject segment = new GameObject("Segment");
+        segment.AddComponent<MeshRenderer>().sharedMaterial = new Material(new Shader());
+        SplineMesh laser = new GameObject(name).AddComponent<SplineMesh>();
+        laser.MeshSegment = segment.transform;
+        laser.ClearAllMeshes = false;
+        return laser;
+    }
+
     public static GameObject Trigger(string name, Vector3 position, Vector3 size)
     {
         GameObject go = new GameObject(name);

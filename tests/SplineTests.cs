@@ -14,12 +14,8 @@ public class SplineTests
     // Two curves: a bend, then a straight run along x, two units up.
     static SplineMesh Laser()
     {
-        GameObject segment = new GameObject("Segment");
-        segment.AddComponent<MeshRenderer>().sharedMaterial = new Material(new Shader());
-        SplineMesh laser = new GameObject("Laser").AddComponent<SplineMesh>();
+        SplineMesh laser = Rig.Laser("Laser");
         laser.transform.position = new Vector3(0, 2, 0);
-        laser.MeshSegment = segment.transform;
-        laser.ClearAllMeshes = false;
         laser.MeshWidth = new Vector2(4, 2);
         laser.Spline = Spline(laser.gameObject, 0, 0, 1, 0, 1, 1, 2, 1, 3, 1, 4, 1, 5, 1);
         return laser;
